@@ -1,0 +1,302 @@
+using System;
+using Base.Core.Util;
+using CydaRel.Correspondence;
+using CydaRel.Util;
+
+namespace CydaRel
+{
+    public class ReaderApi
+    {
+
+        public event ReaderEvent.HeartbeatEventHandler HeartbeatEventHandlerh;
+
+        public event ReaderEvent.InventoryTagEventHandler InventoryTagEventHandler;
+        public event ReaderEvent.InventoryTagInfoEventHandler InventoryTagInfoEventHandler;
+        public event ReaderEvent.OnSettingEventHandler OnSettingEventHandler;
+        public event ReaderEvent.OnKeypadEventHandler OnKeypadEventHandler;
+
+
+        public event ReaderEvent.OnCmdEventHandler OnCmdEventHandler;
+
+        public event ReaderEvent.GetTagDataEndEventHandler GetTagDataEndEventHandler;
+
+        //蓝牙事件
+        public event ReaderEvent.OnScanStartEventHandler OnScanStartEventHandler;
+        public event ReaderEvent.OnScanFinishEventHandler OnScanFinishEventHandler;
+        public event ReaderEvent.OnScanResultHandler OnScanResultHandler;
+        public event ReaderEvent.OnConnectSuccessHandler OnConnectSuccessHandler;
+
+        private static readonly object syncRoot = new object();
+
+        private static ReaderApi instance;
+         
+        public static ReaderApi Instance()
+        {
+            if (instance == null)
+            {
+                lock (syncRoot)
+                {
+                    if (instance == null)
+                        instance = new ReaderApi();
+                }
+            }
+            return instance;
+        }
+
+        private SerialPortManage serialPortManage = new SerialPortManage();
+
+        private SerialPortBleManage SerialPortBle = new SerialPortBleManage();
+
+        CONNTYPE cONNTYPE = CONNTYPE.USB;
+        public ReaderApi()
+        {
+            serialPortManage.InventoryTagInfoEventHandler += delegate (Data.TagInfo tag)
+            {
+                InventoryTagInfoEventHandler(tag);
+            };
+            serialPortManage.InventoryTagEventHandler += delegate (string tag)
+            {
+                InventoryTagEventHandler(tag);
+            };
+            serialPortManage.heartbeatEventHandlerh += delegate (int tag)
+            {
+                HeartbeatEventHandlerh(tag);
+            };
+            serialPortManage.OnSettingEventHandler += delegate (Data.Setting seting)
+            {
+                OnSettingEventHandler(seting);
+            };
+            serialPortManage.OnKeypadEventHandler += delegate (Data.KeypadStatus KeypadStatus)
+            {
+                OnKeypadEventHandler(KeypadStatus);
+            };
+            serialPortManage.OnCmdEventHandler += delegate (byte cmd, byte status, string msg)
+            {
+                OnCmdEventHandler(cmd, status, msg);
+            };
+
+            SerialPortBle.OnScanStartEventHandler += delegate ()
+            {
+                OnScanStartEventHandler();
+            };
+            SerialPortBle.OnScanFinishEventHandler += delegate ()
+            {
+                OnScanFinishEventHandler();
+            };
+            SerialPortBle.OnScanResultHandler += delegate (string mac)
+            {
+                OnScanResultHandler(mac);
+            };
+            SerialPortBle.OnConnectSuccessHandler += delegate ()
+            {
+                OnConnectSuccessHandler();
+            };
+
+            serialPortManage.GetTagDataEndEventHandler += delegate ()
+            {
+                GetTagDataEndEventHandler();
+            };
+
+
+        }
+
+        public enum CONNTYPE
+        {
+            BLE = 0,
+            USB = 1,
+        }
+        public bool Connect(string comName)
+        {
+            if ((int)cONNTYPE == (int)CONNTYPE.USB)
+            {
+                return serialPortManage.Conn(comName);
+            }
+            else
+            {
+                return SerialPortBle.Conn(comName);
+            }
+        }
+        public void SerchDevice()
+        {
+            if ((int)cONNTYPE == (int)CONNTYPE.BLE)
+                SerialPortBle.SendData(Receiver_CMD.SearchDeviceBle());
+        }
+        public void ConnBle(string mac)
+        {
+            if ((int)cONNTYPE == (int)CONNTYPE.BLE)
+                SerialPortBle.SendData(Receiver_CMD.Conn(mac));
+        }
+        public void GetPower()
+        {
+            byte[] data = API.Cmd.GetPower();
+            serialPortManage.SendData(data);
+        }
+
+        public void SetPower(int power)
+        {
+            byte[] data = API.Cmd.SetPower(power);
+            serialPortManage.SendData(data);
+        }
+        public void GetFirmwareVersion()
+        {
+            byte[] data = API.Cmd.GetVersion();
+            serialPortManage.SendData(data);
+        }
+
+        public void StartInventory()
+        {
+            byte[] data = API.Cmd.StartDevice();
+            serialPortManage.SendData(data);
+        }
+        public void StopInventory()
+        {
+            byte[] data = API.Cmd.StopDevice();
+            serialPortManage.SendData(data);
+        }
+
+        public void GetSonudMode()
+        {
+            byte[] data = API.Cmd.GetSound();
+            serialPortManage.SendData(data);
+        }
+
+        public void SetSonudMode(bool isSound)
+        {
+            byte soundModeData = 0x06;
+            if (!isSound)
+            {
+                soundModeData = 0x08;
+            }
+            byte[] data = API.Cmd.setSound(soundModeData);
+            serialPortManage.SendData(data);
+        }
+        public void SetWorkingMode(Data.WorkingMode workingMode)
+        {
+            int model = 0x00;
+            switch (workingMode)
+            {
+                case Data.WorkingMode.EPC:
+                    model = 0x00;
+                    break;
+                case Data.WorkingMode.BARCODE:
+                    model = 0x01;
+                    break;
+            }
+            byte[] data = API.Cmd.SetWorkingMode(model);
+            serialPortManage.SendData(data);
+        }
+
+        public void GetTagData()
+        {
+            byte[] data = API.Cmd.GetTagData();
+            serialPortManage.SendData(data);
+        }
+
+        public void SetBoot()
+        {
+            byte[] data = API.Cmd.SetBoot();
+            serialPortManage.SendData(data);
+        }
+
+        public void SetBootLogo(byte[] logoData)
+        {
+            SetBoot();
+            //发送图片数据
+            SendData2(logoData);
+
+        }
+
+        public void SetBluetoothName(string nameData2, string nameData4, bool isMac = false)
+        {
+            byte npodStart = isMac ? (byte)0xAA : (byte)0x55;
+            String Prefix2 = isMac ? "MAC_SPP" : "ID_SPP";
+            String Prefix4 = isMac ? "MAC_BLE" : "ID_BLE";
+            String nameStr = Prefix2 + nameData2 + Prefix4 + nameData4;
+            Console.WriteLine("蓝牙名称数据：" + nameStr);
+            byte[] nameByte = System.Text.Encoding.UTF8.GetBytes(nameStr);
+            string nameStr2 = System.Text.Encoding.UTF8.GetString(nameByte);
+            byte[] bytesToSend = new byte[nameByte.Length + 1];
+            bytesToSend[0] = npodStart;
+            System.Array.Copy(nameByte, 0, bytesToSend, 1, nameByte.Length);
+            byte[] data = API.Cmd.SetBluetoothName(bytesToSend);
+            serialPortManage.SendData(data);
+
+        }
+
+        public void SetBuzzerType(bool isContinued)
+        {
+            byte[] data = API.Cmd.SetBuzzerType(isContinued);
+            serialPortManage.SendData(data);
+
+        }
+
+        public void SetDisplayName(bool is2)
+        {
+            byte[] data = API.Cmd.SetDisplayName(is2);
+            serialPortManage.SendData(data);
+        }
+
+        public void Restart()
+        {
+            byte[] data = API.Cmd.Restart();
+            serialPortManage.SendData(data);
+
+        }
+
+        public void SetDeviceDisplayNum(int num)
+        {
+            //限制0~65535位数字
+            if (num > 65535)
+            {
+                num = 65535;
+            }
+            if (num < 0)
+            {
+                num = 0;
+            }
+            byte[] Nums = Util.HexUtil.IntToByte(num);
+            byte[] data = API.Cmd.SendNum(Nums);
+            serialPortManage.SendData(data);
+        }
+
+        public void Close()
+        {
+            if (cONNTYPE == CONNTYPE.USB)
+            {
+                serialPortManage.Close();
+            }
+            else
+            {
+                SerialPortBle.Close();
+            }
+        }
+
+        public void SendData2(byte[] data)
+        {
+            if (data.Length > 30)
+            {
+                var Data = Util.HexUtil.SplitAryImgData2(data, 30);
+                for (int i = 0; i < Data.Count; i++)
+                {
+                    serialPortManage.SendData(API.Cmd.SetBootLogo(Data[i]));
+                }
+            }
+            else
+            {
+                serialPortManage.SendData(data);
+            }
+        }
+
+        public void SetConnType(CONNTYPE cONNTYPE)
+        {
+            this.cONNTYPE = cONNTYPE;
+        }
+
+        public CONNTYPE GetConnType()
+        {
+            return this.cONNTYPE;
+        }
+
+
+    }
+}

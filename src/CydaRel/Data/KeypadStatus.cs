@@ -1,0 +1,8 @@
+namespace CydaRel.Data
+{
+    /**扳机状态*/
+    public enum KeypadStatus
+    {
+        START, STOP
+    }
+}
