@@ -175,7 +175,7 @@ namespace CydaRel
             int model = 0x00;
             switch (workingMode)
             {
-                case Data.WorkingMode.EPC:
+                case Data.WorkingMode.RFID:
                     model = 0x00;
                     break;
                 case Data.WorkingMode.BARCODE:
