@@ -271,9 +271,13 @@ namespace CydaRel.Correspondence
             int len = data[4] * 2;
             string upstream = HexUtil.ByteArrayToHexString(data);
             Console.WriteLine(HexUtil.ByteArrayToHexString(data));
-            if(GetTagDataEndEventHandler!=null && data.Length <= 9)
+            if (data.Length <= 9)
             {
-                GetTagDataEndEventHandler();
+                if (GetTagDataEndEventHandler != null)
+                {
+                    GetTagDataEndEventHandler();
+                }
+                return;
             }
             //返回顺序：esp2数据长度  esp1 输出的data[0]~data[7]数据长度+data[8]~data[9]EPC字长+ data[8]~ data[9]之后到倒数4位的EPC数据+1字节RSSI+1字节Antenna共8字节
             if (InventoryTagEventHandler != null)
@@ -283,7 +287,7 @@ namespace CydaRel.Correspondence
             if (InventoryTagInfoEventHandler != null)
             {
                 //计算RSSI信号强度
-                double rssi = Convert.ToDouble((Convert.ToDouble((Convert.ToInt32(upstream.Substring(upstream.Length - 10, 4), 16) - 65535 + 1)) / 10));
+                double rssi = Convert.ToDouble((Convert.ToDouble((Convert.ToInt32(upstream.Substring(upstream.Length - 10, 4), 16) - 65535 - 1)) / 10));
                 TagInfo info = new TagInfo();
                 info.epc = upstream.Substring(10, len - 4);
                 info.rssi = Convert.ToString(rssi);
