@@ -164,7 +164,7 @@ namespace CydaRel.Correspondence
                     Console.WriteLine("设置ROLE");
                     SendData(Receiver_CMD.SetROLEState());
                 }
-                else if (IsIniting > 1)
+                else if (IsIniting > 1 && !Receiver_CMD.CurrentCmd.Equals("AT+RESET\r\n"))
                 {
                     Console.WriteLine("重启蓝牙模块");
                     SendData(Receiver_CMD.ReSetHM());
