@@ -56,11 +56,15 @@ namespace CydaRel.Tests
         private readonly Process process;
         public readonly string Port;
 
-        public Device(params string[] args)
+        static Device()
         {
             // the serial port's reads and ReaderApi's handlers hold pool threads, and a test host
             // starts with as many as there are cores: with fewer, replies wait and run together
             ThreadPool.SetMinThreads(16, 16);
+        }
+
+        public Device(params string[] args)
+        {
             string dir = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "stubs", "reader_device.py")))
             {
