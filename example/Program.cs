@@ -21,9 +21,6 @@ namespace Example
             {
                 Console.WriteLine("setting: version " + setting.version + ", power " + setting.power + ", sound " + setting.sound);
             };
-            reader.InventoryTagEventHandler += delegate (string tag)
-            {
-            };
             reader.InventoryTagInfoEventHandler += delegate (CydaRel.Data.TagInfo tag)
             {
                 Console.WriteLine("tag: " + tag.epc + " rssi " + tag.rssi);

@@ -49,6 +49,9 @@ namespace CydaRel.Tests
             FileUtil.Write(path, "first\nsecond");
             Assert.Equal("firstsecond", FileUtil.Read(path));
             Assert.Equal("first\nsecond", FileUtil.ReadFile(path, FileAccess.Read, FileShare.ReadWrite));
+            FileUtil.Write(path, "third");
+            Assert.Equal("third", FileUtil.ReadFile(path, FileAccess.Read, FileShare.None));
+            Assert.Equal("third", FileUtil.Read(path));
         }
 
         [Fact]

@@ -107,6 +107,19 @@ namespace CydaRel.Tests
         }
 
         [Fact]
+        public void Inventory_ReachesACallerWhoTakesTheTagInfoAlone()
+        {
+            api.Close();
+            ReaderApi reader = new ReaderApi();
+            Lines tags = new Lines();
+            reader.InventoryTagInfoEventHandler += delegate (TagInfo tag) { tags.Add(tag.epc); };
+            Assert.True(reader.Connect(device.Port));
+            reader.StartInventory();
+            Assert.True(tags.Wait(TAG1));
+            reader.Close();
+        }
+
+        [Fact]
         public void GetTagData_ReportsTheStoredTags_ThenEndOnce_AndTheHeartbeatGoesOn()
         {
             api.StartInventory();

@@ -52,49 +52,49 @@ namespace CydaRel
         {
             serialPortManage.InventoryTagInfoEventHandler += delegate (Data.TagInfo tag)
             {
-                InventoryTagInfoEventHandler(tag);
+                InventoryTagInfoEventHandler?.Invoke(tag);
             };
             serialPortManage.InventoryTagEventHandler += delegate (string tag)
             {
-                InventoryTagEventHandler(tag);
+                InventoryTagEventHandler?.Invoke(tag);
             };
             serialPortManage.heartbeatEventHandlerh += delegate (int tag)
             {
-                HeartbeatEventHandlerh(tag);
+                HeartbeatEventHandlerh?.Invoke(tag);
             };
             serialPortManage.OnSettingEventHandler += delegate (Data.Setting seting)
             {
-                OnSettingEventHandler(seting);
+                OnSettingEventHandler?.Invoke(seting);
             };
             serialPortManage.OnKeypadEventHandler += delegate (Data.KeypadStatus KeypadStatus)
             {
-                OnKeypadEventHandler(KeypadStatus);
+                OnKeypadEventHandler?.Invoke(KeypadStatus);
             };
             serialPortManage.OnCmdEventHandler += delegate (byte cmd, byte status, string msg)
             {
-                OnCmdEventHandler(cmd, status, msg);
+                OnCmdEventHandler?.Invoke(cmd, status, msg);
             };
 
             SerialPortBle.OnScanStartEventHandler += delegate ()
             {
-                OnScanStartEventHandler();
+                OnScanStartEventHandler?.Invoke();
             };
             SerialPortBle.OnScanFinishEventHandler += delegate ()
             {
-                OnScanFinishEventHandler();
+                OnScanFinishEventHandler?.Invoke();
             };
             SerialPortBle.OnScanResultHandler += delegate (string mac)
             {
-                OnScanResultHandler(mac);
+                OnScanResultHandler?.Invoke(mac);
             };
             SerialPortBle.OnConnectSuccessHandler += delegate ()
             {
-                OnConnectSuccessHandler();
+                OnConnectSuccessHandler?.Invoke();
             };
 
             serialPortManage.GetTagDataEndEventHandler += delegate ()
             {
-                GetTagDataEndEventHandler();
+                GetTagDataEndEventHandler?.Invoke();
             };
 
 

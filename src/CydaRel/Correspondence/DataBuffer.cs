@@ -63,7 +63,7 @@ namespace CydaRel.Correspondence
                         else
                         {
                             Byte[] temp = new Byte[LocalBuffer.Length + buf.Length * 2];
-                            Array.Copy(LocalBuffer, 0, temp, 0, endIndex - 1);
+                            Array.Copy(LocalBuffer, 0, temp, 0, endIndex);
                             Array.Copy(buf, 0, temp, endIndex, buf.Length);
                             endIndex += buf.Length;
                             Array.Copy(LocalBuffer, startIndex, temp, temp.Length - (LocalBuffer.Length - startIndex), LocalBuffer.Length - startIndex);
@@ -123,7 +123,7 @@ namespace CydaRel.Correspondence
                                 Array.Copy(LocalBuffer, tempIndex, bt, 0, tempIndex2 - tempIndex + 1);
                                 if (!CheckRcv(bt))
                                 {
-                                    return null;
+                                    bt = null;
                                 }
                                 if (bt == null)
                                 {
@@ -196,14 +196,14 @@ namespace CydaRel.Correspondence
                                 Array.Copy(bt, tempIndex, returnByte, 0, tempIndex2 - tempIndex + 1);
                                 if (!CheckRcv(returnByte))
                                 {
-                                    return null;
+                                    returnByte = null;
                                 }
                                 if (returnByte == null)
                                 {
                                     startIndex += tempIndex2 + 1;
-                                    if (startIndex > LocalBuffer.Length)
+                                    if (startIndex >= LocalBuffer.Length)
                                     {
-                                        startIndex = (startIndex - LocalBuffer.Length) - 1;
+                                        startIndex = startIndex - LocalBuffer.Length;
                                         if (startIndex > endIndex)
                                         {
                                             startIndex = endIndex;
@@ -214,9 +214,9 @@ namespace CydaRel.Correspondence
                                 else
                                 {
                                     startIndex += tempIndex2 + 1;
-                                    if (startIndex > LocalBuffer.Length)
+                                    if (startIndex >= LocalBuffer.Length)
                                     {
-                                        startIndex = (startIndex - LocalBuffer.Length) - 1;
+                                        startIndex = startIndex - LocalBuffer.Length;
                                         if (startIndex > endIndex)
                                         {
                                             startIndex = endIndex;
@@ -235,7 +235,7 @@ namespace CydaRel.Correspondence
                             if (LocalBuffer[startIndex] != Cmd.HEAD_1)
                             {
                                 startIndex++;
-                                if (startIndex > LocalBuffer.Length)
+                                if (startIndex >= LocalBuffer.Length)
                                 {
                                     startIndex = 0;
                                     if (startIndex > endIndex)
@@ -295,8 +295,13 @@ namespace CydaRel.Correspondence
         /// </summary>
         public void CleanBuffer()
         {
-            LocalBuffer = null;
-            LocalBuffer = new byte[20480];
+            lock (obj)
+            {
+                LocalBuffer = null;
+                LocalBuffer = new byte[20480];
+                startIndex = 0;
+                endIndex = 0;
+            }
         }
     }
 }

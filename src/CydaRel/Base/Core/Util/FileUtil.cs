@@ -81,7 +81,7 @@ namespace Base.Core.Util
         {
             try
             {
-                FileStream fileStream = new FileStream(filePath, FileMode.OpenOrCreate);
+                FileStream fileStream = new FileStream(filePath, FileMode.Create);
                 byte[] bytes = Encoding.Default.GetBytes(text);
                 fileStream.Write(bytes, 0, bytes.Length);
                 fileStream.Flush();
@@ -136,6 +136,7 @@ namespace Base.Core.Util
             string path = AppDomain.CurrentDomain.BaseDirectory + "logs\\" + dates[0] + ".log";
             if (!File.Exists(path))
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.Create(path).Close();
                 boo = true;
             }
@@ -149,6 +150,7 @@ namespace Base.Core.Util
             byte[] b = new byte[fs.Length];
             fs.Position = 0;
             fs.Read(b, 0, b.Length);
+            fs.Close();
             Console.WriteLine(System.Text.Encoding.Default.GetString(b));
             return System.Text.Encoding.Default.GetString(b);
         }
