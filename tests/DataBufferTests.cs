@@ -43,9 +43,9 @@ namespace CydaRel.Tests
         }
 
         [Fact]
-        public void Frames_ComeOutInOrder_PastABadChecksum_AndWhenTheBufferGrowsWhileWrapped()
+        public void Frames_ComeOutInOrder_PastABadChecksum_AndWhenOneFillsTheGapWhileWrapped()
         {
-            byte[] good = Frame(50), wrapped = Frame(20400), after = Frame(100);
+            byte[] good = Frame(50), wrapped = Frame(20400), after = Frame(80);
             buffer.Add(Frame(50, 1));
             buffer.Add(good);
             Assert.Equal(good, Next());

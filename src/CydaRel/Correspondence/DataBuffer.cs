@@ -55,7 +55,7 @@ namespace CydaRel.Correspondence
                     }
                     else
                     {
-                        if (startIndex - endIndex >= buf.Length)
+                        if (startIndex - endIndex > buf.Length)
                         {
                             Array.Copy(buf, 0, LocalBuffer, endIndex, buf.Length);
                             endIndex += buf.Length;
