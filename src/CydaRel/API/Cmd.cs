@@ -111,11 +111,11 @@ namespace CydaRel.API
              byte sound = 0x00;
              if (type == MST1126.SOOUND_OFF)
              {
-                 sound = 0x08;
+                 sound = MST1126.SOOUND_OFF;
              }
              else if (type == MST1126.SOOUND_ON)
              {
-                 sound = 0x06;
+                 sound = MST1126.SOOUND_ON;
              }
              byte[] send_sound = new byte[9];
              send_sound[0] = HEAD_1;

@@ -162,10 +162,10 @@ namespace CydaRel
 
         public void SetSonudMode(bool isSound)
         {
-            byte soundModeData = 0x06;
+            byte soundModeData = API.MST1126.SOOUND_ON;
             if (!isSound)
             {
-                soundModeData = 0x08;
+                soundModeData = API.MST1126.SOOUND_OFF;
             }
             byte[] data = API.Cmd.setSound(soundModeData);
             serialPortManage.SendData(data);
@@ -273,9 +273,9 @@ namespace CydaRel
 
         public void SendData2(byte[] data)
         {
-            if (data.Length > 30)
+            if (data.Length > API.Cmd.SPLIT_LEN)
             {
-                var Data = Util.HexUtil.SplitAryImgData2(data, 30);
+                var Data = Util.HexUtil.SplitAryImgData2(data, API.Cmd.SPLIT_LEN);
                 for (int i = 0; i < Data.Count; i++)
                 {
                     serialPortManage.SendData(API.Cmd.SetBootLogo(Data[i]));

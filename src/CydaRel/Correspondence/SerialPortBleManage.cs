@@ -98,7 +98,7 @@ namespace CydaRel.Correspondence
                 {
                     Byte[] buf = new Byte[serialPort.BytesToRead];
                     serialPort.Read(buf, 0, buf.Length);
-                   if (Receiver_CMD.CurrentDevice.Equals("HMSoft")) {
+                   if (Receiver_CMD.CurrentDevice.Equals(Receiver_CMD.HMDEVICE)) {
                        foreach (byte b in buf)
                        {
                            byteList.Add(b);
@@ -138,33 +138,33 @@ namespace CydaRel.Correspondence
                 return;
             }
             Console.WriteLine("蓝牙接收器数据：" + strr);
-            if (strr.Contains("HMSoft") || IsIniting>0)
+            if (strr.Contains(Receiver_CMD.HMDEVICE) || IsIniting>0)
             {
-                Receiver_CMD.CurrentDevice = "HMSoft";
+                Receiver_CMD.CurrentDevice = Receiver_CMD.HMDEVICE;
                 if (IsIniting == 0)
                 {
                     IsIniting++;
                     Console.WriteLine("检查IMME");
                     SendData(Receiver_CMD.GetIMMEState());
                 }
-                else if (Receiver_CMD.CurrentCmd.Equals("AT+IMME?\r\n") && !strr.Contains("1"))
+                else if (Receiver_CMD.CurrentCmd.Equals(Receiver_CMD.GetIMME) && !strr.Contains("1"))
                 {
                     IsIniting++;
                     Console.WriteLine("设置IMME");
                     SendData(Receiver_CMD.SetIMMEState());
                 }
-                else if (Receiver_CMD.CurrentCmd.Equals("AT+IMME1\r\n"))
+                else if (Receiver_CMD.CurrentCmd.Equals(Receiver_CMD.SetIMME))
                 {
                     Console.WriteLine("检查ROLE");
                     SendData(Receiver_CMD.GetROLEState());
                 }
-                else if (Receiver_CMD.CurrentCmd.Equals("AT+ROLE?\r\n") && !strr.Contains("1"))
+                else if (Receiver_CMD.CurrentCmd.Equals(Receiver_CMD.GetRole) && !strr.Contains("1"))
                 {
                     IsIniting++;
                     Console.WriteLine("设置ROLE");
                     SendData(Receiver_CMD.SetROLEState());
                 }
-                else if (IsIniting > 1 && !Receiver_CMD.CurrentCmd.Equals("AT+RESET\r\n"))
+                else if (IsIniting > 1 && !Receiver_CMD.CurrentCmd.Equals(Receiver_CMD.ReSet))
                 {
                     Console.WriteLine("重启蓝牙模块");
                     SendData(Receiver_CMD.ReSetHM());
@@ -173,7 +173,7 @@ namespace CydaRel.Correspondence
                     IsIniting = 0;
                 }
             }
-            else if (strr.Contains("+SCAN:") || strr.Contains("OK+DISCS"))
+            else if (strr.Contains(Receiver_CMD.SCAN_START) || strr.Contains(Receiver_CMD.HMSEARCHING))
             {
                 Console.WriteLine("开始扫描：");
                 if (OnScanStartEventHandler != null)
@@ -181,21 +181,21 @@ namespace CydaRel.Correspondence
                     OnScanStartEventHandler();
                 }
             }
-            else if (strr.Contains("SCAN END") || strr.Contains("SCAN Completed") || strr.Contains("OK+DISCE"))
+            else if (strr.Contains(Receiver_CMD.SCAN_FINISH) || strr.Contains(Receiver_CMD.SCAN_COMPLET) || strr.Contains(Receiver_CMD.HMSCANFINISHED))
             {
                 if (OnScanFinishEventHandler != null)
                 {
                     OnScanFinishEventHandler();
                 }
             }
-            else if (strr.Contains("OK") && String.IsNullOrEmpty(Receiver_CMD.CurrentDevice))
+            else if (strr.Contains(Receiver_CMD.CONN_SUCCESS) && String.IsNullOrEmpty(Receiver_CMD.CurrentDevice))
             {
                 if (OnConnectSuccessHandler != null)
                 {
                     OnConnectSuccessHandler();
                 }
             }
-            else if (strr.Contains("DATA-OK") && Receiver_CMD.CurrentDevice.Equals("HMSoft"))
+            else if (strr.Contains(Receiver_CMD.HMCONN_SUCCESS) && Receiver_CMD.CurrentDevice.Equals(Receiver_CMD.HMDEVICE))
             {
                 if (OnConnectSuccessHandler != null)
                 {
@@ -204,7 +204,7 @@ namespace CydaRel.Correspondence
             }
             else if (OnScanResultHandler != null && String.IsNullOrEmpty(Receiver_CMD.CurrentDevice))
             {
-                if (Receiver_CMD.CurrentCmd.Equals("AT+VERS?\r\n"))
+                if (Receiver_CMD.CurrentCmd.Equals(Receiver_CMD.HMVersion))
                 {
                     Receiver_CMD.CurrentCmd = "";
                 }
@@ -219,7 +219,7 @@ namespace CydaRel.Correspondence
                     }
                 }
             }
-            else if (OnScanResultHandler != null && !Receiver_CMD.CurrentCmd.Equals("AT+VERS?\r\n"))
+            else if (OnScanResultHandler != null && !Receiver_CMD.CurrentCmd.Equals(Receiver_CMD.HMVersion))
             {
                 if (strr.Contains("OK+DIS0"))
                 {

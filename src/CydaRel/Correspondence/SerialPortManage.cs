@@ -201,11 +201,11 @@ namespace CydaRel.Correspondence
                 //查看蜂鸣开关
                 case 0x11:
                     bool sound = false;
-                    if (data[5] == 0x06)
+                    if (data[5] == MST1126.SOOUND_ON)
                     {
                         sound = true;
                     }
-                    else if (data[5] == 0x08)
+                    else if (data[5] == MST1126.SOOUND_OFF)
                     {
                         sound = false;
                     }
@@ -229,23 +229,23 @@ namespace CydaRel.Correspondence
                     }
                     if (data[5] == 0x02)
                     {
-                        workingFrequency = "China2(920MHz-925MHz)";
+                        workingFrequency = MST1126.CHINA2;
                     }
                     if (data[5] == 0x04)
                     {
-                        workingFrequency = "Europe(865MHz-868MHz)";
+                        workingFrequency = MST1126.EUROPE;
                     }
                     if (data[5] == 0x08)
                     {
-                        workingFrequency = "USA(902MHz-928MHz)";
+                        workingFrequency = MST1126.USA;
                     }
                     if (data[5] == 0x16)
                     {
-                        workingFrequency = "Korea(917MHz-923MHz)";
+                        workingFrequency = MST1126.KOREA;
                     }
                     if (data[5] == 0x32)
                     {
-                        workingFrequency = "Japan(952MHz-953MHz)";
+                        workingFrequency = MST1126.JAPAN;
                     }
                     setting.WorkingFrequency = workingFrequency;
                     break;
@@ -363,28 +363,28 @@ namespace CydaRel.Correspondence
             switch (cmd)
             {
                 case 0x10:
-                    cmdinfo = status == 1 ? "设置蜂鸣器成功" : "设置蜂鸣器失败";
+                    cmdinfo = status == Cmd.SET_SUCCESS ? "设置蜂鸣器成功" : "设置蜂鸣器失败";
                     break;
                 case 0x60:
-                    cmdinfo = status == 1 ? "开机画面指令成功" : "开机画面指令失败";
+                    cmdinfo = status == Cmd.SET_SUCCESS ? "开机画面指令成功" : "开机画面指令失败";
                     break;
                 case 0x61:
-                    cmdinfo = status == 1 ? "传输开机画面数据成功" : "传输开机画面数据失败";
+                    cmdinfo = status == Cmd.SET_SUCCESS ? "传输开机画面数据成功" : "传输开机画面数据失败";
                     break;
                 case 0x62:
-                    cmdinfo = status == 1 ? "设置蓝牙名称成功" : "设置蓝牙名称失败";
+                    cmdinfo = status == Cmd.SET_SUCCESS ? "设置蓝牙名称成功" : "设置蓝牙名称失败";
                     break;
                 case 0x63:
-                    cmdinfo = status == 1 ? "设置标签蜂鸣器蜂鸣方式成功" : "设置标签蜂鸣器蜂鸣方式失败";
+                    cmdinfo = status == Cmd.SET_SUCCESS ? "设置标签蜂鸣器蜂鸣方式成功" : "设置标签蜂鸣器蜂鸣方式失败";
                     break;
                 case 0x64:
-                    cmdinfo = status == 1 ? "开机蓝牙名称显示类型设置成功" : "开机蓝牙名称显示类型设置失败";
+                    cmdinfo = status == Cmd.SET_SUCCESS ? "开机蓝牙名称显示类型设置成功" : "开机蓝牙名称显示类型设置失败";
                     break;
                 case 0x65:
-                    cmdinfo = status == 1 ? "重启设备成功" : "重启设备失败";
+                    cmdinfo = status == Cmd.SET_SUCCESS ? "重启设备成功" : "重启设备失败";
                     break;
                 case 0x20:
-                    cmdinfo = status == 1 ? "设置功率成功" : "设置功率失败";
+                    cmdinfo = status == Cmd.SET_SUCCESS ? "设置功率成功" : "设置功率失败";
                     break;
                     
             }
@@ -416,12 +416,12 @@ namespace CydaRel.Correspondence
                 return;
             }
             foreach (byte d in data) {
-                if (byteList.Count == 0 && d != 0X6b)
+                if (byteList.Count == 0 && d != Cmd.HEAD_1)
                 {
                     continue;
                 }
                 /**解决心跳包数据错乱问题*/
-                if (byteList.Count == 1 && d != 0X68)
+                if (byteList.Count == 1 && d != Cmd.HEAD_2)
                 {
                     byteList.Clear();
                     continue;
@@ -433,7 +433,7 @@ namespace CydaRel.Correspondence
                     receptionDataLen = d + 5 + 2;
                 }
                 //数据流长度达到预期时，判断结束错误检查码
-                if (byteList.Count >= receptionDataLen && d == 0x16 && byteList.Count > 2 && byteList[byteList.Count - 2] == 0xB6)
+                if (byteList.Count >= receptionDataLen && d == Cmd.END_2 && byteList.Count > 2 && byteList[byteList.Count - 2] == Cmd.END_1)
                 {
                     List<byte> data2 = new List<byte>(byteList);
                     byteList.Clear();
