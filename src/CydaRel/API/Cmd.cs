@@ -369,8 +369,7 @@ namespace CydaRel.API
              {
                  Sum += bytes[i];
              }
-             byte result = (byte)(Sum & 0xff);
-             return result;
+             return (byte)(Sum & 0xff);
          }
 
          private static byte CheckEpcSum(byte[] bytes) {
@@ -379,7 +378,7 @@ namespace CydaRel.API
                  db += bytes[i];
                  
              }
-             return (byte)(db & 0xff);
+             return db;
          }
         #endregion
 
@@ -539,7 +538,7 @@ namespace CydaRel.API
              {
                  b += bytes[i];
              }
-             return (byte)(b & 0xff);
+             return b;
          }
          private static byte CheckSendSum(byte[] bytes)
          {
@@ -548,8 +547,7 @@ namespace CydaRel.API
              {
                  Sum += bytes[i];
              }
-             byte result = (byte) (Sum & 0xff);
-             return result;
+             return (byte)(Sum & 0xff);
          }
     }
 }

@@ -107,7 +107,7 @@ namespace CydaRel
         }
         public bool Connect(string comName)
         {
-            if ((int)cONNTYPE == (int)CONNTYPE.USB)
+            if (cONNTYPE == CONNTYPE.USB)
             {
                 return serialPortManage.Conn(comName);
             }
@@ -118,12 +118,12 @@ namespace CydaRel
         }
         public void SerchDevice()
         {
-            if ((int)cONNTYPE == (int)CONNTYPE.BLE)
+            if (cONNTYPE == CONNTYPE.BLE)
                 SerialPortBle.SendData(Receiver_CMD.SearchDeviceBle());
         }
         public void ConnBle(string mac)
         {
-            if ((int)cONNTYPE == (int)CONNTYPE.BLE)
+            if (cONNTYPE == CONNTYPE.BLE)
                 SerialPortBle.SendData(Receiver_CMD.Conn(mac));
         }
         public void GetPower()
@@ -214,7 +214,6 @@ namespace CydaRel
             String nameStr = Prefix2 + nameData2 + Prefix4 + nameData4;
             Console.WriteLine("蓝牙名称数据：" + nameStr);
             byte[] nameByte = System.Text.Encoding.UTF8.GetBytes(nameStr);
-            string nameStr2 = System.Text.Encoding.UTF8.GetString(nameByte);
             byte[] bytesToSend = new byte[nameByte.Length + 1];
             bytesToSend[0] = npodStart;
             System.Array.Copy(nameByte, 0, bytesToSend, 1, nameByte.Length);

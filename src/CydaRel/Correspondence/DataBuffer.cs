@@ -94,7 +94,7 @@ namespace CydaRel.Correspondence
                         //检查头
                         for (; tempIndex < endIndex - 1; tempIndex++)
                         {
-                            if ((LocalBuffer[tempIndex] & 0xFF) == Cmd.HEAD_1 && (LocalBuffer[tempIndex + 1] & 0xFF) == Cmd.HEAD_2)
+                            if (LocalBuffer[tempIndex] == Cmd.HEAD_1 && LocalBuffer[tempIndex + 1] == Cmd.HEAD_2)
                             {
                                 tempIndex2 = tempIndex + 1;
                                 comToo = true;
@@ -106,13 +106,13 @@ namespace CydaRel.Correspondence
                         {
                             for (; tempIndex2 < endIndex - 1; tempIndex2++)
                             {
-                                if ((LocalBuffer[tempIndex2] & 0xFF) == Cmd.END_1 && (LocalBuffer[tempIndex2 + 1] & 0xFF) == Cmd.END_2)
+                                if (LocalBuffer[tempIndex2] == Cmd.END_1 && LocalBuffer[tempIndex2 + 1] == Cmd.END_2)
                                 {
                                     tempIndex2++;
                                     backTo = true;
                                     break;
                                 }
-                                else if ((LocalBuffer[tempIndex2] & 0xFF) == Cmd.HEAD_1 && (LocalBuffer[tempIndex2 + 1] & 0xFF) == Cmd.HEAD_2)
+                                else if (LocalBuffer[tempIndex2] == Cmd.HEAD_1 && LocalBuffer[tempIndex2 + 1] == Cmd.HEAD_2)
                                 {
                                     tempIndex = tempIndex2;
                                 }
@@ -152,7 +152,7 @@ namespace CydaRel.Correspondence
                         }
                         else
                         {
-                            if ((LocalBuffer[startIndex] & 0xFF) != Cmd.HEAD_1)
+                            if (LocalBuffer[startIndex] != Cmd.HEAD_1)
                             {
                                 startIndex++;
                             }
@@ -167,7 +167,7 @@ namespace CydaRel.Correspondence
                         tempIndex = 0;
                         for (; tempIndex < bt.Length - 2; tempIndex++)
                         {
-                            if ((bt[tempIndex] & 0xFF) == Cmd.HEAD_1 && (bt[tempIndex + 1] & 0xFF) == Cmd.HEAD_2)
+                            if (bt[tempIndex] == Cmd.HEAD_1 && bt[tempIndex + 1] == Cmd.HEAD_2)
                             {
                                 tempIndex2 = tempIndex + 1;
                                 comToo = true;
@@ -179,13 +179,13 @@ namespace CydaRel.Correspondence
                         {
                             for (; tempIndex2 < bt.Length - 2; tempIndex2++)
                             {
-                                if ((bt[tempIndex2] & 0xFF) == Cmd.END_1 && (bt[tempIndex2 + 1] & 0xFF) == Cmd.END_2)
+                                if (bt[tempIndex2] == Cmd.END_1 && bt[tempIndex2 + 1] == Cmd.END_2)
                                 {
                                     tempIndex2++;
                                     backTo = true;
                                     break;
                                 }
-                                else if ((bt[tempIndex2] & 0xFF) == Cmd.HEAD_1 && (bt[tempIndex2 + 1] & 0xFF) == Cmd.HEAD_2)
+                                else if (bt[tempIndex2] == Cmd.HEAD_1 && bt[tempIndex2 + 1] == Cmd.HEAD_2)
                                 {
                                     tempIndex = tempIndex2;
                                 }
@@ -253,7 +253,7 @@ namespace CydaRel.Correspondence
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return null;
             }
@@ -287,7 +287,7 @@ namespace CydaRel.Correspondence
                     return false;
                 }
             }
-            catch (Exception e) { return false; }
+            catch (Exception) { return false; }
         }
 
         /// <summary>
@@ -297,7 +297,6 @@ namespace CydaRel.Correspondence
         {
             lock (obj)
             {
-                LocalBuffer = null;
                 LocalBuffer = new byte[20480];
                 startIndex = 0;
                 endIndex = 0;

@@ -29,7 +29,7 @@ namespace CydaRel.Correspondence
         /// <summary>
         /// 接收数据拼接缓存
         /// </summary>
-        private static System.Collections.Generic.List<byte> byteList;
+        private static List<byte> byteList;
         #endregion
 
         #region 构造方法
@@ -73,7 +73,7 @@ namespace CydaRel.Correspondence
                 else
                 {
                     serialPort.Open();
-                    byteList = new System.Collections.Generic.List<byte>();
+                    byteList = new List<byte>();
                     serialPort.DataReceived += new SerialDataReceivedEventHandler(DataReceived);
                     SendData(Receiver_CMD.GetHMVersion());
                     isConn = true;
@@ -102,7 +102,7 @@ namespace CydaRel.Correspondence
                        foreach (byte b in buf)
                        {
                            byteList.Add(b);
-                           if (byteList.Count >= 2 && byteList[byteList.Count() - 1] == 0x0A && byteList[byteList.Count() - 2] == 0x0D)
+                           if (byteList.Count >= 2 && byteList[byteList.Count - 1] == 0x0A && byteList[byteList.Count - 2] == 0x0D)
                            {
                                List<byte> tempList = new List<byte>(byteList);
                                Console.WriteLine("拼接后数据：" + HexUtil.bytesToHexString(tempList.ToArray(), true));

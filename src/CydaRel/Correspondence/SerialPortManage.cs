@@ -115,7 +115,7 @@ namespace CydaRel.Correspondence
                     StickyPackage(dataByte);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 this.isConn = false;
             }
@@ -195,8 +195,7 @@ namespace CydaRel.Correspondence
             {
                 //查看功率输出
                 case 0x21:
-                    int power = data[5];
-                    setting.power = power;
+                    setting.power = data[5];
                     break;
                 //查看蜂鸣开关
                 case 0x11:
@@ -213,12 +212,10 @@ namespace CydaRel.Correspondence
                     break;
                 //循环开关
                 case 0x35:
-                    int mReadingCycle = data[6];
-                    int mRestCycle = data[8];
                     //设置工作时间
-                    setting.readingCycle = mReadingCycle;
+                    setting.readingCycle = data[6];
                     //设置停止时间
-                    setting.restCycle = mRestCycle;
+                    setting.restCycle = data[8];
                     break;
                 //查看频道模式显示为中文的方法
                 case 0x23:
@@ -250,10 +247,8 @@ namespace CydaRel.Correspondence
                     setting.WorkingFrequency = workingFrequency;
                     break;
                 //版本
-                case (byte)0xff:
-                    int version = data[6];
-                    int versionLower = data[7];
-                    setting.version = version.ToString() + "." + versionLower.ToString();
+                case 0xff:
+                    setting.version = data[6] + "." + data[7];
                     break;
             }
             if (OnSettingEventHandler != null)
@@ -270,7 +265,7 @@ namespace CydaRel.Correspondence
         {
             int len = data[4] * 2;
             string upstream = HexUtil.ByteArrayToHexString(data);
-            Console.WriteLine(HexUtil.ByteArrayToHexString(data));
+            Console.WriteLine(upstream);
             if (data.Length <= 9)
             {
                 if (GetTagDataEndEventHandler != null)
@@ -287,7 +282,7 @@ namespace CydaRel.Correspondence
             if (InventoryTagInfoEventHandler != null)
             {
                 //计算RSSI信号强度
-                double rssi = Convert.ToDouble((Convert.ToDouble((Convert.ToInt32(upstream.Substring(upstream.Length - 10, 4), 16) - 65535 - 1)) / 10));
+                double rssi = Convert.ToDouble(Convert.ToInt32(upstream.Substring(upstream.Length - 10, 4), 16) - 65536) / 10;
                 TagInfo info = new TagInfo();
                 info.epc = upstream.Substring(10, len - 4);
                 info.rssi = Convert.ToString(rssi);
@@ -304,7 +299,7 @@ namespace CydaRel.Correspondence
             //aa 0A 02 06 a2 00 ff ff ff XX YY ZZ oo tt nn ee cc dd bb bd
             if (heartbeatEventHandlerh != null)
             {
-                heartbeatEventHandlerh(Convert.ToInt32(data[5]));
+                heartbeatEventHandlerh(data[5]);
             }
         }
 
@@ -435,10 +430,10 @@ namespace CydaRel.Correspondence
                 //数据流长度达到预期时，判断结束错误检查码
                 if (byteList.Count >= receptionDataLen && d == Cmd.END_2 && byteList.Count > 2 && byteList[byteList.Count - 2] == Cmd.END_1)
                 {
-                    List<byte> data2 = new List<byte>(byteList);
+                    byte[] data2 = byteList.ToArray();
                     byteList.Clear();
                     receptionDataLen = 0;
-                    DataAnalysis(data2.ToArray());
+                    DataAnalysis(data2);
                 }
             }
         }
@@ -466,7 +461,7 @@ namespace CydaRel.Correspondence
                 case 0x11:
                 case 0x23:
                 case 0x35:
-                case (byte)0xff:
+                case 0xff:
                     Setting(data);
                     break;
                 case 0x40:

@@ -38,9 +38,7 @@ namespace CydaRel.Util
         //数组转为 ascii 文本。
         public static string ConvertHexToAscii(List<byte> hexList)
         {
-            byte[] resultData = hexList.ToArray();
-            string r = System.Text.Encoding.ASCII.GetString(resultData);
-            return r;
+            return Encoding.ASCII.GetString(hexList.ToArray());
         }
 
         //字节数组转16进制字符串  
@@ -72,9 +70,8 @@ namespace CydaRel.Util
         /// <returns></returns>
         public static byte HexToByte(int vel)
         {
-            int temp = vel;
-            byte[] result = { (byte)(temp & 0xff), (byte)((temp & 0xff00) >> 8)
-            , (byte)((temp & 0xff0000) >> 16), (byte)((temp & 0xff000000) >> 24)};
+            byte[] result = { (byte)(vel & 0xff), (byte)((vel & 0xff00) >> 8)
+            , (byte)((vel & 0xff0000) >> 16), (byte)((vel & 0xff000000) >> 24)};
             return result[0];
         }
 

@@ -151,8 +151,8 @@ namespace Base.Core.Util
             fs.Position = 0;
             fs.Read(b, 0, b.Length);
             fs.Close();
-            Console.WriteLine(System.Text.Encoding.Default.GetString(b));
-            return System.Text.Encoding.Default.GetString(b);
+            Console.WriteLine(Encoding.Default.GetString(b));
+            return Encoding.Default.GetString(b);
         }
 
         public static void WriteLog(string text)
