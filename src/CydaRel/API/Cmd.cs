@@ -469,14 +469,14 @@ namespace CydaRel.API
          //设置持续蜂鸣还是一次蜂鸣
          public static byte[] SetBuzzerType(bool isContinued)
          {
-             byte zhi = isContinued ? (byte)0xAA : (byte)0x55;
+             byte mode = isContinued ? (byte)0xAA : (byte)0x55;
              byte[] sendData = new byte[9];
              sendData[0] = HEAD_1;
              sendData[1] = HEAD_2;
              sendData[2] = 0x63;
              sendData[3] = 0x01;
              sendData[4] = 0x01;
-             sendData[5] = zhi;
+             sendData[5] = mode;
              sendData[6] = CheckSum(sendData);
              sendData[7] = END_1;
              sendData[8] = END_2;
@@ -485,14 +485,14 @@ namespace CydaRel.API
          //设置蓝牙广播名称类型
          public static byte[] SetDisplayName(bool is2)
          {
-             byte zhi = is2 ? (byte)0xAA : (byte)0x55;
+             byte mode = is2 ? (byte)0xAA : (byte)0x55;
              byte[] sendData = new byte[9];
              sendData[0] = HEAD_1;
              sendData[1] = HEAD_2;
              sendData[2] = 0x64;
              sendData[3] = 0x01;
              sendData[4] = 0x01;
-             sendData[5] = zhi;
+             sendData[5] = mode;
              sendData[6] = CheckSum(sendData);
              sendData[7] = END_1;
              sendData[8] = END_2;

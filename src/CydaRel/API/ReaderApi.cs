@@ -47,7 +47,7 @@ namespace CydaRel
 
         private SerialPortBleManage SerialPortBle = new SerialPortBleManage();
 
-        CONNTYPE cONNTYPE = CONNTYPE.USB;
+        CONNTYPE connType = CONNTYPE.USB;
         public ReaderApi()
         {
             serialPortManage.InventoryTagInfoEventHandler += delegate (Data.TagInfo tag)
@@ -58,17 +58,17 @@ namespace CydaRel
             {
                 InventoryTagEventHandler?.Invoke(tag);
             };
-            serialPortManage.heartbeatEventHandlerh += delegate (int tag)
+            serialPortManage.heartbeatEventHandlerh += delegate (int battery)
             {
-                HeartbeatEventHandlerh?.Invoke(tag);
+                HeartbeatEventHandlerh?.Invoke(battery);
             };
-            serialPortManage.OnSettingEventHandler += delegate (Data.Setting seting)
+            serialPortManage.OnSettingEventHandler += delegate (Data.Setting setting)
             {
-                OnSettingEventHandler?.Invoke(seting);
+                OnSettingEventHandler?.Invoke(setting);
             };
-            serialPortManage.OnKeypadEventHandler += delegate (Data.KeypadStatus KeypadStatus)
+            serialPortManage.OnKeypadEventHandler += delegate (Data.KeypadStatus keypadStatus)
             {
-                OnKeypadEventHandler?.Invoke(KeypadStatus);
+                OnKeypadEventHandler?.Invoke(keypadStatus);
             };
             serialPortManage.OnCmdEventHandler += delegate (byte cmd, byte status, string msg)
             {
@@ -107,7 +107,7 @@ namespace CydaRel
         }
         public bool Connect(string comName)
         {
-            if (cONNTYPE == CONNTYPE.USB)
+            if (connType == CONNTYPE.USB)
             {
                 return serialPortManage.Conn(comName);
             }
@@ -118,12 +118,12 @@ namespace CydaRel
         }
         public void SerchDevice()
         {
-            if (cONNTYPE == CONNTYPE.BLE)
+            if (connType == CONNTYPE.BLE)
                 SerialPortBle.SendData(Receiver_CMD.SearchDeviceBle());
         }
         public void ConnBle(string mac)
         {
-            if (cONNTYPE == CONNTYPE.BLE)
+            if (connType == CONNTYPE.BLE)
                 SerialPortBle.SendData(Receiver_CMD.Conn(mac));
         }
         public void GetPower()
@@ -208,14 +208,14 @@ namespace CydaRel
 
         public void SetBluetoothName(string nameData2, string nameData4, bool isMac = false)
         {
-            byte npodStart = isMac ? (byte)0xAA : (byte)0x55;
+            byte nameType = isMac ? (byte)0xAA : (byte)0x55;
             String Prefix2 = isMac ? "MAC_SPP" : "ID_SPP";
             String Prefix4 = isMac ? "MAC_BLE" : "ID_BLE";
             String nameStr = Prefix2 + nameData2 + Prefix4 + nameData4;
             Console.WriteLine("蓝牙名称数据：" + nameStr);
             byte[] nameByte = System.Text.Encoding.UTF8.GetBytes(nameStr);
             byte[] bytesToSend = new byte[nameByte.Length + 1];
-            bytesToSend[0] = npodStart;
+            bytesToSend[0] = nameType;
             System.Array.Copy(nameByte, 0, bytesToSend, 1, nameByte.Length);
             byte[] data = API.Cmd.SetBluetoothName(bytesToSend);
             serialPortManage.SendData(data);
@@ -260,7 +260,7 @@ namespace CydaRel
 
         public void Close()
         {
-            if (cONNTYPE == CONNTYPE.USB)
+            if (connType == CONNTYPE.USB)
             {
                 serialPortManage.Close();
             }
@@ -274,10 +274,10 @@ namespace CydaRel
         {
             if (data.Length > API.Cmd.SPLIT_LEN)
             {
-                var Data = Util.HexUtil.SplitAryImgData2(data, API.Cmd.SPLIT_LEN);
-                for (int i = 0; i < Data.Count; i++)
+                var chunks = Util.HexUtil.SplitAryImgData2(data, API.Cmd.SPLIT_LEN);
+                for (int i = 0; i < chunks.Count; i++)
                 {
-                    serialPortManage.SendData(API.Cmd.SetBootLogo(Data[i]));
+                    serialPortManage.SendData(API.Cmd.SetBootLogo(chunks[i]));
                 }
             }
             else
@@ -286,14 +286,14 @@ namespace CydaRel
             }
         }
 
-        public void SetConnType(CONNTYPE cONNTYPE)
+        public void SetConnType(CONNTYPE connType)
         {
-            this.cONNTYPE = cONNTYPE;
+            this.connType = connType;
         }
 
         public CONNTYPE GetConnType()
         {
-            return this.cONNTYPE;
+            return this.connType;
         }
 
 

@@ -18,7 +18,7 @@ namespace CydaRel.Correspondence
         /// </summary>
         private int endIndex;
 
-        private static Object obj = new object();
+        private static Object syncRoot = new object();
 
        /// <summary>
        /// 添加数据
@@ -28,7 +28,7 @@ namespace CydaRel.Correspondence
         {
             try
             {
-                lock (obj)
+                lock (syncRoot)
                 {
                     if (startIndex <= endIndex)
                     {
@@ -83,12 +83,12 @@ namespace CydaRel.Correspondence
         {
             try
             {
-                lock (obj)
+                lock (syncRoot)
                 {
                     int tempIndex = startIndex;
                     int tempIndex2 = startIndex;
-                    bool comToo = false;
-                    bool backTo = false;
+                    bool headFound = false;
+                    bool endFound = false;
                     if (startIndex < endIndex)
                     {
                         //检查头
@@ -97,19 +97,19 @@ namespace CydaRel.Correspondence
                             if (LocalBuffer[tempIndex] == Cmd.HEAD_1 && LocalBuffer[tempIndex + 1] == Cmd.HEAD_2)
                             {
                                 tempIndex2 = tempIndex + 1;
-                                comToo = true;
+                                headFound = true;
                                 break;
                             }
                         }
                         //检查尾
-                        if (comToo)
+                        if (headFound)
                         {
                             for (; tempIndex2 < endIndex - 1; tempIndex2++)
                             {
                                 if (LocalBuffer[tempIndex2] == Cmd.END_1 && LocalBuffer[tempIndex2 + 1] == Cmd.END_2)
                                 {
                                     tempIndex2++;
-                                    backTo = true;
+                                    endFound = true;
                                     break;
                                 }
                                 else if (LocalBuffer[tempIndex2] == Cmd.HEAD_1 && LocalBuffer[tempIndex2 + 1] == Cmd.HEAD_2)
@@ -117,7 +117,7 @@ namespace CydaRel.Correspondence
                                     tempIndex = tempIndex2;
                                 }
                             }
-                            if (backTo)
+                            if (endFound)
                             {
                                 Byte[] bt = new Byte[(tempIndex2 - tempIndex) + 1];
                                 Array.Copy(LocalBuffer, tempIndex, bt, 0, tempIndex2 - tempIndex + 1);
@@ -170,19 +170,19 @@ namespace CydaRel.Correspondence
                             if (bt[tempIndex] == Cmd.HEAD_1 && bt[tempIndex + 1] == Cmd.HEAD_2)
                             {
                                 tempIndex2 = tempIndex + 1;
-                                comToo = true;
+                                headFound = true;
                                 break;
                             }
                         }
                         //检查尾
-                        if (comToo)
+                        if (headFound)
                         {
                             for (; tempIndex2 < bt.Length - 2; tempIndex2++)
                             {
                                 if (bt[tempIndex2] == Cmd.END_1 && bt[tempIndex2 + 1] == Cmd.END_2)
                                 {
                                     tempIndex2++;
-                                    backTo = true;
+                                    endFound = true;
                                     break;
                                 }
                                 else if (bt[tempIndex2] == Cmd.HEAD_1 && bt[tempIndex2 + 1] == Cmd.HEAD_2)
@@ -190,7 +190,7 @@ namespace CydaRel.Correspondence
                                     tempIndex = tempIndex2;
                                 }
                             }
-                            if (backTo)
+                            if (endFound)
                             {
                                 Byte[] returnByte = new Byte[tempIndex2 - tempIndex + 1];
                                 Array.Copy(bt, tempIndex, returnByte, 0, tempIndex2 - tempIndex + 1);
@@ -295,7 +295,7 @@ namespace CydaRel.Correspondence
         /// </summary>
         public void CleanBuffer()
         {
-            lock (obj)
+            lock (syncRoot)
             {
                 LocalBuffer = new byte[20480];
                 startIndex = 0;

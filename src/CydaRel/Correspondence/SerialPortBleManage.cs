@@ -88,7 +88,7 @@ namespace CydaRel.Correspondence
             }
         }
 
-        int IsIniting;
+        int initStep;
         private void DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             try
@@ -126,30 +126,30 @@ namespace CydaRel.Correspondence
         }
 
         private void ProcessData(String str, byte[] data) {
-            String strr = "";
+            String reply = "";
             if (data != null && data.Length > 0) {
-                strr = Encoding.UTF8.GetString(data);
+                reply = Encoding.UTF8.GetString(data);
             }
             else {
-                strr = str;
+                reply = str;
             }
-            if (String.IsNullOrEmpty(strr))
+            if (String.IsNullOrEmpty(reply))
             {
                 return;
             }
-            Console.WriteLine("蓝牙接收器数据：" + strr);
-            if (strr.Contains(Receiver_CMD.HMDEVICE) || IsIniting>0)
+            Console.WriteLine("蓝牙接收器数据：" + reply);
+            if (reply.Contains(Receiver_CMD.HMDEVICE) || initStep>0)
             {
                 Receiver_CMD.CurrentDevice = Receiver_CMD.HMDEVICE;
-                if (IsIniting == 0)
+                if (initStep == 0)
                 {
-                    IsIniting++;
+                    initStep++;
                     Console.WriteLine("检查IMME");
                     SendData(Receiver_CMD.GetIMMEState());
                 }
-                else if (Receiver_CMD.CurrentCmd.Equals(Receiver_CMD.GetIMME) && !strr.Contains("1"))
+                else if (Receiver_CMD.CurrentCmd.Equals(Receiver_CMD.GetIMME) && !reply.Contains("1"))
                 {
-                    IsIniting++;
+                    initStep++;
                     Console.WriteLine("设置IMME");
                     SendData(Receiver_CMD.SetIMMEState());
                 }
@@ -158,22 +158,22 @@ namespace CydaRel.Correspondence
                     Console.WriteLine("检查ROLE");
                     SendData(Receiver_CMD.GetROLEState());
                 }
-                else if (Receiver_CMD.CurrentCmd.Equals(Receiver_CMD.GetRole) && !strr.Contains("1"))
+                else if (Receiver_CMD.CurrentCmd.Equals(Receiver_CMD.GetRole) && !reply.Contains("1"))
                 {
-                    IsIniting++;
+                    initStep++;
                     Console.WriteLine("设置ROLE");
                     SendData(Receiver_CMD.SetROLEState());
                 }
-                else if (IsIniting > 1 && !Receiver_CMD.CurrentCmd.Equals(Receiver_CMD.ReSet))
+                else if (initStep > 1 && !Receiver_CMD.CurrentCmd.Equals(Receiver_CMD.ReSet))
                 {
                     Console.WriteLine("重启蓝牙模块");
                     SendData(Receiver_CMD.ReSetHM());
                 }
                 else {
-                    IsIniting = 0;
+                    initStep = 0;
                 }
             }
-            else if (strr.Contains(Receiver_CMD.SCAN_START) || strr.Contains(Receiver_CMD.HMSEARCHING))
+            else if (reply.Contains(Receiver_CMD.SCAN_START) || reply.Contains(Receiver_CMD.HMSEARCHING))
             {
                 Console.WriteLine("开始扫描：");
                 if (OnScanStartEventHandler != null)
@@ -181,21 +181,21 @@ namespace CydaRel.Correspondence
                     OnScanStartEventHandler();
                 }
             }
-            else if (strr.Contains(Receiver_CMD.SCAN_FINISH) || strr.Contains(Receiver_CMD.SCAN_COMPLET) || strr.Contains(Receiver_CMD.HMSCANFINISHED))
+            else if (reply.Contains(Receiver_CMD.SCAN_FINISH) || reply.Contains(Receiver_CMD.SCAN_COMPLET) || reply.Contains(Receiver_CMD.HMSCANFINISHED))
             {
                 if (OnScanFinishEventHandler != null)
                 {
                     OnScanFinishEventHandler();
                 }
             }
-            else if (strr.Contains(Receiver_CMD.CONN_SUCCESS) && String.IsNullOrEmpty(Receiver_CMD.CurrentDevice))
+            else if (reply.Contains(Receiver_CMD.CONN_SUCCESS) && String.IsNullOrEmpty(Receiver_CMD.CurrentDevice))
             {
                 if (OnConnectSuccessHandler != null)
                 {
                     OnConnectSuccessHandler();
                 }
             }
-            else if (strr.Contains(Receiver_CMD.HMCONN_SUCCESS) && Receiver_CMD.CurrentDevice.Equals(Receiver_CMD.HMDEVICE))
+            else if (reply.Contains(Receiver_CMD.HMCONN_SUCCESS) && Receiver_CMD.CurrentDevice.Equals(Receiver_CMD.HMDEVICE))
             {
                 if (OnConnectSuccessHandler != null)
                 {
@@ -209,7 +209,7 @@ namespace CydaRel.Correspondence
                     Receiver_CMD.CurrentCmd = "";
                 }
                 else {
-                    String[] strsArray = strr.Split(new string[] { "\r\n" }, StringSplitOptions.None);
+                    String[] strsArray = reply.Split(new string[] { "\r\n" }, StringSplitOptions.None);
                     foreach (String s in strsArray)
                     {
                         if (!String.IsNullOrEmpty(s))
@@ -221,13 +221,13 @@ namespace CydaRel.Correspondence
             }
             else if (OnScanResultHandler != null && !Receiver_CMD.CurrentCmd.Equals(Receiver_CMD.HMVersion))
             {
-                if (strr.Contains("OK+DIS0"))
+                if (reply.Contains("OK+DIS0"))
                 {
-                    DeviceStr += strr;
+                    DeviceStr += reply;
                 }
                 else
                 {
-                    DeviceStr += strr;
+                    DeviceStr += reply;
                     String[] strArray = new String[] { DeviceStr.Split(':')[1].Substring(0, 12), "1", DeviceStr.Split(':')[2].Substring(0, 4), DeviceStr.Split(':')[3] };
                     String macinfo = String.Join(" ", strArray);
                     OnScanResultHandler(macinfo);

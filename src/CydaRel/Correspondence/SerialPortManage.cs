@@ -178,7 +178,7 @@ namespace CydaRel.Correspondence
             {
                 //nothing
             }
-}
+        }
 
         /// <summary>
         /// 参数设置

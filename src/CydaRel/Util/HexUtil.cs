@@ -53,7 +53,7 @@ namespace CydaRel.Util
         }
 
         //字符串转byte[]
-        public static byte[] StrToToHexByte(string hexString)
+        public static byte[] StrToHexByte(string hexString)
         {
             hexString = hexString.Replace(" ", "");
             if ((hexString.Length % 2) != 0)

@@ -114,15 +114,15 @@ namespace Base.Core.Util
          */
         public static bool AddUploadInfo(string str)
         {
-            bool boo = false;
+            bool created = false;
             string path = AppDomain.CurrentDomain.BaseDirectory + @"\upload.txt";
             if (!File.Exists(path))
             {
                 File.Create(path).Close();
-                boo = true;
+                created = true;
             }
             File.AppendAllText(path, str + "@");
-            return boo;
+            return created;
         }
 
         /**
@@ -130,7 +130,7 @@ namespace Base.Core.Util
          */
         public static bool Log(string text)
         {
-            bool boo = false;
+            bool created = false;
 
             string[] dates = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss").Split(' ');
             string path = AppDomain.CurrentDomain.BaseDirectory + "logs\\" + dates[0] + ".log";
@@ -138,10 +138,10 @@ namespace Base.Core.Util
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.Create(path).Close();
-                boo = true;
+                created = true;
             }
             File.AppendAllText(path, "[" + dates[1] + "] " + text + "\n");
-            return boo;
+            return created;
         }
 
         public static string ReadFile(string path, FileAccess fileAccess, FileShare fileShare)
